@@ -691,7 +691,7 @@ namespace WebService1
                         {
                             sIdCliente = dt.Rows[0].ItemArray[0].ToString();
                             dt = new System.Data.DataTable();
-                            sSQL = "EXEC [SP_INSERT_REGVEN_CLIENTE] @p0,@p1,@p2,@p3,@p4, @p5,@p6,@p7,@p8, @p9,@p10,@p11,@p12,@p13,@p14,@p15 ";
+                            sSQL = "EXEC [SP_INSERT_REGVEN_CLIENTE_DESA] @p0,@p1,@p2,@p3,@p4, @p5,@p6,@p7,@p8, @p9,@p10,@p11,@p12,@p13,@p14,@p15 ";
                             sRespuesta = mExeCmdBD(sConn, sSQL, dt, sLatitud, sLongitud, sUbicacion, sMac, sNivelBateria,
                                 sIdCliente, sTipo, sDireccion, sContacto, sMovil, sPedido, sSolicitudCredito, sObservacion, sFirmaCliente, sCorreo, sDocumento);
                             if (sRespuesta == "")
