@@ -298,7 +298,7 @@ namespace SqlServerStandIn
         }
 
         // Las formas T-SQL que usa el servicio, escritas para MariaDB (sql_mode=MSSQL)
-        public static string mTraducir(string sSQL)
+        private static string mTraducir(string sSQL)
         {
             sSQL = sSQL.Trim();
             Match oTop = Regex.Match(sSQL, @"^SELECT\s+TOP\s*\(\s*(\d+)\s*\)", RegexOptions.IgnoreCase);
