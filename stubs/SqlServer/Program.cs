@@ -221,9 +221,7 @@ namespace SqlServerStandIn
             }
             catch (Exception err)
             {
-                mError(w, 18456, err.Message);
-                mDone(w, 0x02, 0, 0);
-                return oRespuesta.ToArray();
+                return mFallo(18456, err.Message);
             }
             byte[] aPrograma = Encoding.Unicode.GetBytes("MariaDB");
             w.Write((byte)0xAD);
@@ -256,11 +254,7 @@ namespace SqlServerStandIn
                 iPos += iNombre * 2 + 1;
                 if (aRpc[iPos] != 0xE7)
                 {
-                    MemoryStream oError = new MemoryStream();
-                    BinaryWriter w = new BinaryWriter(oError);
-                    mError(w, 50000, "Tipo de parámetro no soportado: 0x" + aRpc[iPos].ToString("X2"));
-                    mDone(w, 0x02, 0, 0);
-                    return oError.ToArray();
+                    return mFallo(50000, "Tipo de parámetro no soportado: 0x" + aRpc[iPos].ToString("X2"));
                 }
                 int iMaximo = BitConverter.ToUInt16(aRpc, iPos + 1);
                 iPos += 1 + 2 + 5;
@@ -356,9 +350,7 @@ namespace SqlServerStandIn
             }
             catch (MySqlException err)
             {
-                mError(w, err.Number, err.Message);
-                mDone(w, 0x02, 0, 0);
-                return oRespuesta.ToArray();
+                return mFallo(err.Number, err.Message);
             }
             for (int r = 0; r < lResultados.Count; r++)
             {
@@ -447,8 +439,11 @@ namespace SqlServerStandIn
             }
         }
 
-        private static void mError(BinaryWriter w, int iNumero, string sMensaje)
+        // Un fallo: ERROR con el mensaje del motor y DONE con el bit de error
+        private static byte[] mFallo(int iNumero, string sMensaje)
         {
+            MemoryStream oRespuesta = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(oRespuesta);
             byte[] aMensaje = Encoding.Unicode.GetBytes(sMensaje);
             byte[] aServidor = Encoding.Unicode.GetBytes("MariaDB");
             w.Write((byte)0xAA);
@@ -462,6 +457,8 @@ namespace SqlServerStandIn
             w.Write(aServidor);
             w.Write((byte)0);
             w.Write(1);
+            mDone(w, 0x02, 0, 0);
+            return oRespuesta.ToArray();
         }
 
         private static void mDone(BinaryWriter w, int iEstado, int iComando, long iFilas)
