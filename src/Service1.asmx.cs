@@ -612,6 +612,7 @@ namespace WebService1
                         sIdCliente, sTipo, sDireccion, sContacto, sMovil, sPedido, sSolicitudCredito, sObservacion, sFirmaCliente);
                     if (sRespuesta == "")
                     {
+                        sRespuesta = "1";
                         if (dt.Rows.Count > 0)
                         {
                         }
@@ -634,6 +635,7 @@ namespace WebService1
                                 sIdCliente, sTipo, sDireccion, sContacto, sMovil, sPedido, sSolicitudCredito, sObservacion, sFirmaCliente);
                             if (sRespuesta == "")
                             {
+                                sRespuesta = "1";
                                 if (dt.Rows.Count > 0)
                                 {
                                 }
@@ -674,6 +676,7 @@ namespace WebService1
                         sIdCliente, sTipo, sDireccion, sContacto, sMovil, sPedido, sSolicitudCredito, sObservacion, sFirmaCliente, sCorreo, sDocumento);
                     if (sRespuesta == "")
                     {
+                        sRespuesta = "1";
                         if (dt.Rows.Count > 0)
                         {
                         }
@@ -696,6 +699,7 @@ namespace WebService1
                                 sIdCliente, sTipo, sDireccion, sContacto, sMovil, sPedido, sSolicitudCredito, sObservacion, sFirmaCliente, sCorreo, sDocumento);
                             if (sRespuesta == "")
                             {
+                                sRespuesta = "1";
                                 if (dt.Rows.Count > 0)
                                 {
                                 }
@@ -815,10 +819,10 @@ namespace WebService1
                 "SUM(T1.CantidadBulto) AS 'BULTOS' " +
                 " FROM SGAA_Manifiesto AS T0 " +
                 " LEFT JOIN SGAA_ManifiestoDetalle AS T1 ON T0.Id_Manifiesto=T1.Id_Manifiesto" +
-                " WHERE  Id_Conductor =@p0 AND T0.FechaHoraInicio BETWEEN '2016-12-08 09:18:42.460' AND '2016-12-31 09:18:42.460'" +
+                " WHERE  Id_Conductor =@p0 AND T0.FechaHoraInicio >= @p1 AND T0.FechaHoraInicio < @p2" +
                 " GROUP BY T0.Id_Manifiesto ";
             string sConn = System.Web.Configuration.WebConfigurationManager.AppSettings["DirSAPLIMA_SGA"].ToString();
-            String errMsj = mExeCmdBD(sConn, sSQL, dt, sIdSGA);
+            String errMsj = mExeCmdBD(sConn, sSQL, dt, sIdSGA, DateTime.Today.ToString("s"), DateTime.Today.AddDays(1).ToString("s"));
             if (errMsj == "")
             {
                 int contTabla = 0;
@@ -2349,15 +2353,17 @@ namespace WebService1
             string errMsj = "";
             try
             {
-                System.Data.SqlClient.SqlConnection sConexion = new System.Data.SqlClient.SqlConnection(sCadCon);
-                sConexion.Open();
-                System.Data.SqlClient.SqlDataAdapter daSql = new System.Data.SqlClient.SqlDataAdapter(sCmd, sConexion);
-                for (int i = 0; i < aValores.Length; i++)
+                using (System.Data.SqlClient.SqlConnection sConexion = new System.Data.SqlClient.SqlConnection(sCadCon))
                 {
-                    daSql.SelectCommand.Parameters.AddWithValue("@p" + i, aValores[i] ?? "");
+                    sConexion.Open();
+                    System.Data.SqlClient.SqlDataAdapter daSql = new System.Data.SqlClient.SqlDataAdapter(sCmd, sConexion);
+                    for (int i = 0; i < aValores.Length; i++)
+                    {
+                        daSql.SelectCommand.Parameters.AddWithValue("@p" + i, aValores[i] ?? "");
+                    }
+                    daSql.Fill(dtSQL);
+                    sConexion.Close();
                 }
-                daSql.Fill(dtSQL);
-                sConexion.Close();
             }
             catch (Exception err)
             {
@@ -2371,15 +2377,17 @@ namespace WebService1
             string errMsj = "";
             try
             {
-                System.Data.SqlClient.SqlConnection sConexion = new System.Data.SqlClient.SqlConnection(sCadCon);
-                sConexion.Open();
-                System.Data.SqlClient.SqlDataAdapter daSql = new System.Data.SqlClient.SqlDataAdapter(sCmd, sConexion);
-                for (int i = 0; i < aValores.Length; i++)
+                using (System.Data.SqlClient.SqlConnection sConexion = new System.Data.SqlClient.SqlConnection(sCadCon))
                 {
-                    daSql.SelectCommand.Parameters.AddWithValue("@p" + i, aValores[i] ?? "");
+                    sConexion.Open();
+                    System.Data.SqlClient.SqlDataAdapter daSql = new System.Data.SqlClient.SqlDataAdapter(sCmd, sConexion);
+                    for (int i = 0; i < aValores.Length; i++)
+                    {
+                        daSql.SelectCommand.Parameters.AddWithValue("@p" + i, aValores[i] ?? "");
+                    }
+                    daSql.Fill(dsSQL);
+                    sConexion.Close();
                 }
-                daSql.Fill(dsSQL);
-                sConexion.Close();
             }
             catch (Exception err)
             {

@@ -83,9 +83,11 @@ namespace WebService1.Tests
             string sNuevo = mUnico("Nuevo");
             string sId = await mClienteNuevo(sNuevo);
             string[] aDesa = { "sCorreo", "c@x.pe", "sDocumento", "20100" };
-            Assert.Equal("", await mTexto("mRegistrarVisitaCliente", mGps(sMac, new[] { "sNomCliente", sSapNombre }.Concat(mVisita("901")).ToArray())));
-            Assert.Equal("", await mTexto("mRegistrarVisitaCliente_DESA", mGps(sMac, new[] { "sNomCliente", sSapNombre }.Concat(mVisita("902")).Concat(aDesa).ToArray())));
-            Assert.Equal("", await mTexto("mRegistrarVisitaCliente_DESA", mGps(sMac, new[] { "sNomCliente", sNuevo + " Quispe" }.Concat(mVisita("903")).Concat(aDesa).ToArray())));
+            Assert.Equal("1", await mTexto("mRegistrarVisitaCliente", mGps(sMac, new[] { "sNomCliente", sSapNombre }.Concat(mVisita("901")).ToArray())));
+            Assert.Equal("1", await mTexto("mRegistrarVisitaCliente_DESA", mGps(sMac, new[] { "sNomCliente", sSapNombre }.Concat(mVisita("902")).Concat(aDesa).ToArray())));
+            Assert.Equal("1", await mTexto("mRegistrarVisitaCliente_DESA", mGps(sMac, new[] { "sNomCliente", sNuevo + " Quispe" }.Concat(mVisita("903")).Concat(aDesa).ToArray())));
+            // un cliente que no esta en ninguna tabla no se registra ni se da por registrado
+            Assert.Equal("", await mTexto("mRegistrarVisitaCliente", mGps(sMac, new[] { "sNomCliente", mUnico("Nadie ") }.Concat(mVisita("906")).ToArray())));
             Assert.Equal("1", await mTexto("mRegistrarVisitaCliente_PROD", mGps(sMac, new[] { "sIdCliente", sId }.Concat(mVisita("904")).Concat(aDesa).ToArray())));
             Assert.Equal("1", await mTexto("mRegistroVenta", mGps(sMac, new[] { "sIdCliente", sId }.Concat(mVisita("905")).Concat(aDesa).Concat(new[] { "sIdVisita", "V5" }).ToArray())));
             List<List<string>> lVisitas = await mTabla("mConsultarVisitas", "sMac", sMac);

@@ -84,12 +84,13 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job11_ManifiestosDelConductorEnElPeriodo()
+        public async Task Job11_ManifiestosDelConductorDeHoy()
         {
             string sConductor = mUnico("D");
             int iBase = Random.Shared.Next(1, 200000) * 10;
-            await mSql("INSERT INTO [SAPLIMA_SGA].[dbo].[SGAA_Manifiesto] VALUES (" + iBase + ", '" + sConductor + "', '2016-12-10 08:00:00'), ("
-                + (iBase + 1) + ", '" + sConductor + "', '2016-12-20 08:00:00'), (" + (iBase + 2) + ", '" + sConductor + "', '2017-01-05 08:00:00')");
+            string sHoy = DateTime.Today.ToString("yyyy-MM-dd");
+            await mSql("INSERT INTO [SAPLIMA_SGA].[dbo].[SGAA_Manifiesto] VALUES (" + iBase + ", '" + sConductor + "', '" + sHoy + " 00:00:00'), ("
+                + (iBase + 1) + ", '" + sConductor + "', '" + sHoy + " 23:00:00'), (" + (iBase + 2) + ", '" + sConductor + "', '2016-12-10 08:00:00')");
             await mSql("INSERT INTO [SAPLIMA_SGA].[dbo].[SGAA_ManifiestoDetalle] VALUES (" + iBase + ", 3), (" + iBase + ", 4), (" + (iBase + 1) + ", 5), (" + (iBase + 2) + ", 9)");
             List<string> lFilas = (await mTabla("mObtenerManifiestos", "sIdSGA", sConductor)).Select(f => string.Join("|", f)).Order().ToList();
             Assert.Equal(new[] { iBase + "|2|7", (iBase + 1) + "|1|5" }, lFilas);
