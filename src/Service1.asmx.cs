@@ -42,7 +42,7 @@ namespace WebService1
             System.Data.DataTable dt = new System.Data.DataTable();
             sSQL = "INSERT [TBWS] (WS) VALUES ('" + c.ToString() + "') ";
             string sConn = System.Web.Configuration.WebConfigurationManager.AppSettings["DirSQLLIM1"].ToString();
-            string test = mExeCmdBD(sConn, sSQL, dt);
+            mExeCmdBD(sConn, sSQL, dt);
             return c;
         }
 
@@ -446,7 +446,6 @@ namespace WebService1
             string sSQL = "";
             string errMsj = "";
             string sConn = "";
-            System.Data.DataTable dt = new System.Data.DataTable();
             sConn = System.Web.Configuration.WebConfigurationManager.AppSettings["DirSQLLIM1"].ToString();
             System.Data.DataTable dtBuscarCliente = new System.Data.DataTable();
             sSQL = "EXEC [SP_AppWeb_ClienteVisitado] @p0,@p1, @p2 ";
@@ -539,7 +538,6 @@ namespace WebService1
                 string sSQL = "";
                 string errMsj = "";
                 string sConn = "";
-                System.Data.DataTable dt = new System.Data.DataTable();
                 sConn = System.Web.Configuration.WebConfigurationManager.AppSettings["DirSQLLIM1"].ToString();
                 System.Data.DataTable dtBuscarCliente = new System.Data.DataTable();
                 sSQL = "SELECT " +
@@ -589,7 +587,6 @@ namespace WebService1
             String sTipo, String sDireccion,
             String sContacto, String sMovil, String sPedido, String sSolicitudCredito, String sObservacion, String sFirmaCliente)
         {
-            ArrayList Listas = new ArrayList();
             System.Data.DataTable dt = new System.Data.DataTable();
             string sRespuesta = "";
             string sSQL = "";
@@ -652,7 +649,6 @@ namespace WebService1
             String sTipo, String sDireccion,
             String sContacto, String sMovil, String sPedido, String sSolicitudCredito, String sObservacion, String sFirmaCliente, String sCorreo, String sDocumento)
         {
-            ArrayList Listas = new ArrayList();
             System.Data.DataTable dt = new System.Data.DataTable();
             string sRespuesta = "";
             string sSQL = "";
@@ -716,7 +712,6 @@ namespace WebService1
             String sTipo, String sDireccion,
             String sContacto, String sMovil, String sPedido, String sSolicitudCredito, String sObservacion, String sFirmaCliente, String sCorreo, String sDocumento)
         {
-            ArrayList Listas = new ArrayList();
             System.Data.DataTable dt = new System.Data.DataTable();
             string sRespuesta = "0";
             string sSQL = "";
@@ -867,9 +862,6 @@ namespace WebService1
                     {
                         foreach (System.Data.DataRow r in dt.Rows)
                         {
-                            string sCod = r[0].ToString();
-                            string sNomb = r[1].ToString();
-
                             lstCabecera = new List<string>();
 
                             foreach (System.Data.DataColumn col in dt.Columns)
@@ -924,9 +916,6 @@ namespace WebService1
                                 {
                                     foreach (System.Data.DataRow r in dt.Rows)
                                     {
-                                        string sCod = r[0].ToString();
-                                        string sNomb = r[1].ToString();
-
                                         lstCabecera = new List<string>();
 
                                         foreach (System.Data.DataColumn col in dt.Columns)
@@ -983,9 +972,6 @@ namespace WebService1
                         {
                             foreach (System.Data.DataRow r in dt.Rows)
                             {
-                                string sCod = r[0].ToString();
-                                string sNomb = r[1].ToString();
-
                                 lstCabecera = new List<string>();
 
                                 foreach (System.Data.DataColumn col in dt.Columns)
@@ -1042,9 +1028,6 @@ namespace WebService1
                         {
                             foreach (System.Data.DataRow r in dt.Rows)
                             {
-                                string sCod = r[0].ToString();
-                                string sNomb = r[1].ToString();
-
                                 lstCabecera = new List<string>();
 
                                 foreach (System.Data.DataColumn col in dt.Columns)
@@ -1738,7 +1721,6 @@ namespace WebService1
                 if (errMsj == "")
                 {
                     //Table
-                    int iTablas = ds.Tables.Count;
                     lstCabecera = new List<string>();
 
                     foreach (System.Data.DataTable dt1 in ds.Tables)
@@ -2037,7 +2019,6 @@ namespace WebService1
             string sRespuesta = "0";
             try
             {
-                ArrayList Listas = new ArrayList();
                 System.Data.DataTable dt = new System.Data.DataTable();
 
                 string sSQL = "";
@@ -2317,14 +2298,14 @@ namespace WebService1
         {
             bool bAux = true;
             string sNum = "";
-            string sSaludos = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            string sCaracteres = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
             char[] aux = new char[8];
             Random r = new Random();
             while (true)
             {
                 for (int i = 0; i < aux.Length; i++)
                 {
-                    aux[i] = sSaludos[r.Next(sSaludos.Length)];
+                    aux[i] = sCaracteres[r.Next(sCaracteres.Length)];
                 }
                 sNum = new string(aux);
                 System.Data.DataTable dtBuscarCliente = new System.Data.DataTable();
