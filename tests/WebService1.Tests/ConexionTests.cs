@@ -5,7 +5,7 @@ namespace WebService1.Tests
     public class ConexionTests
     {
         [Fact]
-        public async Task Job01_PruebasDeConexion()
+        public async Task PruebasDeConexion()
         {
             Assert.Equal("Hello World", await mTexto("HelloWorld"));
             Assert.Equal("conectados como ana", await mTexto("mprueba", "nombre", "ana"));

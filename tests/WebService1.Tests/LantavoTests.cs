@@ -2,7 +2,7 @@ using static WebService1.Tests.Soap;
 
 namespace WebService1.Tests
 {
-    // Jobs 1 (TBWS row), 8, 9, 10 and 12-18: the service's own database LANTAVO_WEB
+    // The service's own database LANTAVO_WEB
     public class LantavoTests
     {
         private static readonly string[] aExtras = { "iTipoUbicacion", "1", "bStatusGPS", "1", "iTipoConexionInternet", "2", "bStatusInternet", "1", "sVersion", "3.1" };
@@ -39,7 +39,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job01_mSumaGrabaSuResultado()
+        public async Task SumaGrabaSuResultado()
         {
             int iA = Random.Shared.Next(100000, 999999);
             Assert.Equal((iA + 7).ToString(), await mTexto("mSuma", "a", iA.ToString(), "b", "7"));
@@ -47,7 +47,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job08_DepartamentosProvinciasDistritos()
+        public async Task DepartamentosProvinciasDistritos()
         {
             string sDep = mUnico("Dep");
             await mSql("INSERT INTO TB_UBIGEO VALUES ('" + sDep + "', '" + sDep + "-P1', 'D1'), ('" + sDep + "', '" + sDep + "-P1', 'D2'), ('" + sDep + "', '" + sDep + "-P2', 'D3')");
@@ -57,7 +57,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job09_ReporteWebDeVisitasPorCliente()
+        public async Task ReporteWebDeVisitasPorCliente()
         {
             string sMac = await mDispositivo();
             string sNombre = mUnico("Reporte");
@@ -74,7 +74,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job10_RegistrarVisitaPorNombreOPorCodigo()
+        public async Task RegistrarVisitaPorNombreOPorCodigo()
         {
             string sMac = await mDispositivo();
             string sSap = mUnico("C");
@@ -98,7 +98,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job12_UsuarioDelDispositivo()
+        public async Task UsuarioDelDispositivo()
         {
             string sMac = await mDispositivo();
             Assert.Equal("2", await mTexto("mRegistrarNuevoUuario", "sIdMac", sMac));
@@ -115,7 +115,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job13_14_18_UnDiaDeRecorridoConDosVisitas()
+        public async Task UnDiaDeRecorridoConDosVisitas()
         {
             string sMac = await mDispositivo();
             await mEstado(sMac, "0");
@@ -142,7 +142,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job13_EventosV3_1()
+        public async Task EventosV3_1()
         {
             string sMac = await mDispositivo();
             List<string> lInicio = Assert.Single(await mTabla("mGrabarInicioRecorrido_V3_1", mGps(sMac, aExtras)));
@@ -160,14 +160,14 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job14_DispositivoDesconocido()
+        public async Task DispositivoDesconocido()
         {
             Assert.Equal("-1", await mTexto("mValStatus", "sMac", "desconocido"));
             Assert.Equal("", await mTexto("mValidacionSesion", "sMac", "desconocido"));
         }
 
         [Fact]
-        public async Task Job15_ProgramacionDeSeguimiento()
+        public async Task ProgramacionDeSeguimiento()
         {
             string sProyecto = Random.Shared.Next(1000, 999999).ToString();
             await mSql("INSERT INTO TB_PROGRAMACION_SEGUIMIENTO VALUES ('" + sProyecto + "', '2', '14:00', '18:00', 10), ('" + sProyecto + "', '2', '08:00', '12:00', 15), ('" + sProyecto + "', '3', '08:00', '12:00', 5)");
@@ -176,7 +176,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job16_ClienteNuevoConNombreYDireccionCompletos()
+        public async Task ClienteNuevoConNombreYDireccionCompletos()
         {
             string sNombre = mUnico("Jose");
             Assert.Equal("1", await mTexto("mRegistrarNuevoCiente", "sNombre", sNombre, "sApellido", "Rojas", "sDocumento", "10203040", "sMovil", "955",
@@ -190,7 +190,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job17_SentenciaDelDispositivo()
+        public async Task SentenciaDelDispositivo()
         {
             string sValor = mUnico("ws");
             Assert.Equal("0", await mTexto("mInsertarBDinfo", "SQuery", "INSERT [TBWS] (WS) VALUES ('" + sValor + "')"));

@@ -2,7 +2,7 @@ using static WebService1.Tests.Soap;
 
 namespace WebService1.Tests
 {
-    // Jobs 2-7 and 11: clients of the SAP Business One companies and the SGA manifests
+    // Clients of the SAP Business One companies and the SGA manifests
     public class SapTests
     {
         // Un cliente con dos direcciones de despacho ('S') y una de facturación, que no se lista
@@ -22,7 +22,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job02_BusquedaDeClientesPorParteDelNombre()
+        public async Task BusquedaDeClientesPorParteDelNombre()
         {
             string sMarca = mUnico("Bodega");
             string sAlfa = await mClienteSap("SAPLIMA", sMarca + " Alfa");
@@ -36,7 +36,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job03_DireccionesDeDespacho()
+        public async Task DireccionesDeDespacho()
         {
             string sNombre = mUnico("Minimarket ");
             string sCodigo = await mClienteSap("SAPLIMA", sNombre);
@@ -46,7 +46,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job04_DocumentoTributario()
+        public async Task DocumentoTributario()
         {
             string sNombre = mUnico("Ferreteria ");
             string sCodigo = await mClienteSap("SAPLIMA", sNombre);
@@ -55,7 +55,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job05_Correo()
+        public async Task Correo()
         {
             string sNombre = mUnico("Libreria ");
             string sCodigo = await mClienteSap("SAPLIMA", sNombre);
@@ -64,7 +64,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job06_DocumentoYCorreo()
+        public async Task DocumentoYCorreo()
         {
             string sCodigo = await mClienteSap("SAPLIMA", mUnico("Botica "));
             string[] aFila = { "RUC-" + sCodigo, sCodigo + "@lantavo.pe" };
@@ -73,7 +73,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job07_TelefonosSinLosVacios()
+        public async Task TelefonosSinLosVacios()
         {
             string sNombre = mUnico("Panaderia ");
             string sCodigo = await mClienteSap("SAPLIMA", sNombre);
@@ -84,7 +84,7 @@ namespace WebService1.Tests
         }
 
         [Fact]
-        public async Task Job11_ManifiestosDelConductorDeHoy()
+        public async Task ManifiestosDelConductorDeHoy()
         {
             string sConductor = mUnico("D");
             int iBase = Random.Shared.Next(1, 200000) * 10;
